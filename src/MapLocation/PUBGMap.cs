@@ -503,10 +503,11 @@ namespace PUBGSensor.MapLocation
         {
             bestHit = 0;
             Dictionary<int, List<Point>> results = new Dictionary<int, List<Point>>();
-            // The bound is fields - w, so the last possible offset (80 - w) is never tested.
-            for (int testX = 0; testX < fields - w; ++testX)
+            // The last possible offset, fields - w, is tested too, so a grid at the map's right or
+            // bottom edge is found.
+            for (int testX = 0; testX <= fields - w; ++testX)
             {
-                for (int testY = 0; testY < fields - h; ++testY)
+                for (int testY = 0; testY <= fields - h; ++testY)
                 {
                     var x = 0;
                     for (var dX = 0; dX < w * subSegments; ++dX)
