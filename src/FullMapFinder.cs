@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using PUBGSensor.MapLocation;
 using PUBGSensor.PUBG.Ingame.Analysis.dto;
-using PUBGSensor.ScreenStates.State;
 using SensorCore;
 using SensorShared.ScreenStates;
 

@@ -15,7 +15,6 @@ using SensorCore;
 using SensorShared;
 using SensorShared.Analyzer;
 using SensorShared.GameManagement;
-using SensorShared.StringMatching;
 using SensorSystem;
 using Directory = System.IO.Directory;
 
