@@ -227,19 +227,8 @@ namespace SensorShared.Analyzer
         public RectangleF FindBestRectangleSurroundingColorTest(int skipX, int skipY, int minW, int minH, int maxW,
             int maxH, int x1, int y1, int x2, int y2, ColorTester tester)
         {
-            var best = Rectangle.Empty;
-            var bestCount = 0;
-            foreach (var patch in FindPatches(x1, y1, x2, y2, tester, skipX, skipY))
-            {
-                var box = patch.Key;
-                if (box.Width >= minW && box.Width <= maxW && box.Height >= minH && box.Height <= maxH &&
-                    patch.Value > bestCount)
-                {
-                    best = box;
-                    bestCount = patch.Value;
-                }
-            }
-            return best;
+            return FindLargestPatch(x1, y1, x2, y2, tester, skipX, skipY, (box, count) =>
+                box.Width >= minW && box.Width <= maxW && box.Height >= minH && box.Height <= maxH);
         }
 
         /// <summary>
@@ -249,19 +238,9 @@ namespace SensorShared.Analyzer
         public Rectangle FindCircleWithKnownSize(int x1, int y1, int x2, int y2, ColorTester tester, int minSize,
             int maxSize)
         {
-            var best = Rectangle.Empty;
-            var bestCount = 0;
-            foreach (var patch in FindPatches(x1, y1, x2, y2, tester, 1, 1))
-            {
-                var box = patch.Key;
-                if (box.Width >= minSize && box.Width <= maxSize && box.Height >= minSize && box.Height <= maxSize &&
-                    IsNearlySquare(box) && patch.Value >= 0.6f * box.Width * box.Height && patch.Value > bestCount)
-                {
-                    best = box;
-                    bestCount = patch.Value;
-                }
-            }
-            return best;
+            return FindLargestPatch(x1, y1, x2, y2, tester, 1, 1, (box, count) =>
+                box.Width >= minSize && box.Width <= maxSize && box.Height >= minSize && box.Height <= maxSize &&
+                IsNearlySquare(box) && count >= 0.6f * box.Width * box.Height);
         }
 
         /// <summary>
@@ -271,15 +250,23 @@ namespace SensorShared.Analyzer
         public Rectangle FindCircleWithUnknownSize(int x1, int y1, int x2, int y2, ColorTester tester, int minRadius,
             int maxRadius)
         {
+            return FindLargestPatch(x1, y1, x2, y2, tester, 1, 1, (box, count) =>
+                box.Width / 2f >= minRadius && box.Width / 2f <= maxRadius && IsNearlySquare(box));
+        }
+
+        /// <summary>
+        /// The box of the patch with the most pixels among those that fit, else Rectangle.Empty.
+        /// </summary>
+        private Rectangle FindLargestPatch(int x1, int y1, int x2, int y2, ColorTester tester, int skipX, int skipY,
+            Func<Rectangle, int, bool> fits)
+        {
             var best = Rectangle.Empty;
             var bestCount = 0;
-            foreach (var patch in FindPatches(x1, y1, x2, y2, tester, 1, 1))
+            foreach (var patch in FindPatches(x1, y1, x2, y2, tester, skipX, skipY))
             {
-                var box = patch.Key;
-                if (box.Width / 2f >= minRadius && box.Width / 2f <= maxRadius && IsNearlySquare(box) &&
-                    patch.Value > bestCount)
+                if (patch.Value > bestCount && fits(patch.Key, patch.Value))
                 {
-                    best = box;
+                    best = patch.Key;
                     bestCount = patch.Value;
                 }
             }
