@@ -49,9 +49,10 @@ namespace SensorShared.Analyzer
             var lines = new List<AnalyzedLineInfo>();
             var firstOfLine = -1;
             var along = (alongFrom + alongTo) / 2f;
-            for (var i = Math.Max(from, 0); i <= Math.Min(to, (vertical ? Analyzer.Width : Analyzer.Height) - 1) + 1; ++i)
+            var last = Math.Min(to, (vertical ? Analyzer.Width : Analyzer.Height) - 1);
+            for (var i = Math.Max(from, 0); i <= last + 1; ++i)
             {
-                var isLine = i <= to && IsLineWithMinLength(i, alongFrom, alongTo, minLength, minSegment, maxGap,
+                var isLine = i <= last && IsLineWithMinLength(i, alongFrom, alongTo, minLength, minSegment, maxGap,
                                  tester, vertical);
                 if (isLine && firstOfLine < 0)
                 {
