@@ -127,14 +127,7 @@ namespace SensorShared.Analyzer
             y2 = Math.Min(y2, Analyzer.Height - 1);
             for (var x = Math.Max(x1, 1); x <= Math.Min(x2, Analyzer.Width - 1); ++x)
             {
-                var count = 0;
-                for (var y = y1; y <= y2; ++y)
-                {
-                    if (IsBrighterThanLeft(x, y))
-                    {
-                        count++;
-                    }
-                }
+                var count = Count(y1, y2, y => IsBrighterThanLeft(x, y));
                 if (count > 0 && count >= part * (y2 - y1 + 1))
                 {
                     lines.Add(new AnalyzedLineInfo {X = x, Y = (y1 + y2) / 2f});
@@ -155,14 +148,8 @@ namespace SensorShared.Analyzer
             x2 = Math.Min(x2, Analyzer.Width - 1);
             for (var y = Math.Max(y1, 1); y <= Math.Min(y2, Analyzer.Height - 1); ++y)
             {
-                var count = 0;
-                for (var x = x1; x <= x2; ++x)
-                {
-                    if (IsBrighterThanAbove(x, y) || alsoDarker && Grey(x, y - 1) - Grey(x, y) >= BrightnessStep)
-                    {
-                        count++;
-                    }
-                }
+                var count = Count(x1, x2,
+                    x => IsBrighterThanAbove(x, y) || alsoDarker && Grey(x, y - 1) - Grey(x, y) >= BrightnessStep);
                 if (count > 0 && count >= part * (x2 - x1 + 1))
                 {
                     lines.Add(new AnalyzedLineInfo {X = (x1 + x2) / 2f, Y = y});
@@ -208,6 +195,19 @@ namespace SensorShared.Analyzer
                 return Rectangle.Empty;
             }
             return new Rectangle(bestX, bestY, side, side);
+        }
+
+        private static int Count(int from, int to, Func<int, bool> test)
+        {
+            var count = 0;
+            for (var i = from; i <= to; ++i)
+            {
+                if (test(i))
+                {
+                    count++;
+                }
+            }
+            return count;
         }
 
         private static int LongestRun(int from, int to, Func<int, bool> test)
