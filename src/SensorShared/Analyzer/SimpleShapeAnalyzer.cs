@@ -159,10 +159,12 @@ namespace SensorShared.Analyzer
         }
 
         /// <summary>
-        /// Finds the minimap square: its left edge is the column with the longest unbroken run of
-        /// pixels brighter than their left neighbour, its top edge the row with the longest run of
-        /// pixels brighter than the one above (the first one on a tie), and its side the shorter
-        /// run. Rectangle.Empty when no run reaches a tenth of the frame height.
+        /// Finds the minimap square, whose left and top edges are where the brightness rises into it:
+        /// a column whose longest unbroken run of pixels brighter than their left neighbour starts on
+        /// a row whose longest run of pixels brighter than the one above starts on that column. Of
+        /// these top-left corners the one with the longest shorter run wins (the first one on a tie),
+        /// and its side is that shorter run. Rectangle.Empty when no corner's runs both reach a tenth
+        /// of the frame height.
         /// </summary>
         public Rectangle FindQuadratOfBrightnessIncrease(int x1, int y1, int x2, int y2)
         {
@@ -170,31 +172,24 @@ namespace SensorShared.Analyzer
             y1 = Math.Max(y1, 1);
             x2 = Math.Min(x2, Analyzer.Width - 1);
             y2 = Math.Min(y2, Analyzer.Height - 1);
-            int bestX = -1, bestXRun = 0, bestY = -1, bestYRun = 0;
-            for (var x = x1; x <= x2; ++x)
-            {
-                var run = LongestRun(y1, y2, y => IsBrighterThanLeft(x, y));
-                if (run > bestXRun)
-                {
-                    bestXRun = run;
-                    bestX = x;
-                }
-            }
+            var rowRuns = new int[y2 - y1 + 1];
+            var rowStarts = new int[y2 - y1 + 1];
             for (var y = y1; y <= y2; ++y)
             {
-                var run = LongestRun(x1, x2, x => IsBrighterThanAbove(x, y));
-                if (run > bestYRun)
+                rowRuns[y - y1] = LongestRun(x1, x2, x => IsBrighterThanAbove(x, y), out rowStarts[y - y1]);
+            }
+            var best = Rectangle.Empty;
+            for (var x = x1; x <= x2; ++x)
+            {
+                int top;
+                var run = LongestRun(y1, y2, y => IsBrighterThanLeft(x, y), out top);
+                var side = rowStarts[top - y1] == x ? Math.Min(run, rowRuns[top - y1]) : 0;
+                if (side > best.Width && side >= Analyzer.Height / 10)
                 {
-                    bestYRun = run;
-                    bestY = y;
+                    best = new Rectangle(x, top, side, side);
                 }
             }
-            var side = Math.Min(bestXRun, bestYRun);
-            if (side < Analyzer.Height / 10)
-            {
-                return Rectangle.Empty;
-            }
-            return new Rectangle(bestX, bestY, side, side);
+            return best;
         }
 
         private static int Count(int from, int to, Func<int, bool> test)
@@ -210,13 +205,22 @@ namespace SensorShared.Analyzer
             return count;
         }
 
-        private static int LongestRun(int from, int to, Func<int, bool> test)
+        /// <summary>
+        /// The length of the longest unbroken run of passing values and, in start, where the first
+        /// such run starts (from when none passes).
+        /// </summary>
+        private static int LongestRun(int from, int to, Func<int, bool> test, out int start)
         {
             int longest = 0, run = 0;
+            start = from;
             for (var i = from; i <= to; ++i)
             {
                 run = test(i) ? run + 1 : 0;
-                longest = Math.Max(longest, run);
+                if (run > longest)
+                {
+                    longest = run;
+                    start = i - run + 1;
+                }
             }
             return longest;
         }
