@@ -119,13 +119,14 @@ namespace PUBGSensor.Tests
         }
 
         /// <summary>
-        /// A frame whose minimap, in a dark frame at the bottom right, shows four fields of the map
-        /// across around the centre (in map units), with brighter grid lines at the field edges; the
-        /// blue circle bar and the white jump display on request.
+        /// A frame whose minimap, in a dark frame at the bottom right on a brighter scene, shows four
+        /// fields of the map across around the centre (in map units), with brighter grid lines at the
+        /// field edges; the blue circle bar and the white jump display on request.
         /// </summary>
         public static Bitmap Minimap(PointF center, bool circleBar = false, bool jumping = false)
         {
-            var bitmap = Plain(Color.FromArgb(15, 15, 15));
+            var bitmap = Draw(Color.FromArgb(105, 112, 98), (g, w, h) =>
+                Fill(g, Color.Black, MinimapLeft - 3, MinimapTop - 3, MinimapSide + 6, MinimapSide + 6));
             var scale = PUBGMap.mapGridW / 64;
             Func<int, float, int> field = (i, c) => (int) Math.Floor((c + (i - MinimapSide / 2) * scale) / PUBGMap.mapGridW);
             for (var i = 0; i < MinimapSide; i++)
