@@ -7,6 +7,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using PUBGSensor.PUBG.Ingame.Analysis.MapLocation;
+using SensorCore;
 
 namespace PUBGSensor.MapLocation
 {
@@ -249,7 +250,7 @@ namespace PUBGSensor.MapLocation
                 }
             }
             mod.End();
-            img.Save(@"C:\dev\dojo\pubg\result1.png");
+            img.Save(Directories.AppData + "result1.png");
         }
 
         /// <summary>
@@ -470,7 +471,7 @@ namespace PUBGSensor.MapLocation
                 }
             }
             analy.End();
-            _img.Save(@"C:\dev\dojo\pubg\result2.png");
+            _img.Save(Directories.AppData + "result2.png");
         }
 
         private Color ColorFromIndex(int idx)

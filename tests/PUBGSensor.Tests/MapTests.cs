@@ -13,6 +13,7 @@ namespace PUBGSensor.Tests
         public void MapDataSavedAndLoadedBackIsTheSame()
         {
             Sensor.Start();
+            Assert.True(File.Exists(Directories.AppData + "result1.png"));
             var data = Path.Combine(Directories.ProgramData, "data");
             var map = new PUBGMap();
             map.LoadMapFromData(Path.Combine(data, "map.data"), Path.Combine(data, "map.dat2"));

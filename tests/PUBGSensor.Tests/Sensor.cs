@@ -19,6 +19,7 @@ namespace PUBGSensor.Tests
             using (var image = Frames.MapImage()) image.Save(map, ImageFormat.Png);
             using (var image = Frames.PaletteImage()) image.Save(palette, ImageFormat.Png);
             var data = Path.Combine(Directories.ProgramData, "data");
+            File.Delete(Directories.AppData + "result1.png");
             Program.Main(new[] {"map", map, palette, Path.Combine(data, "map.data"), Path.Combine(data, "map.dat2")});
             File.Copy(Path.Combine(data, "map.data"), Path.Combine(data, "map2.data"), true);
             return true;
