@@ -18,7 +18,7 @@ namespace PUBGSensor.MapLocation
         public List<PossiblePos> FindBestPositions()
         {
             var max = 0;
-            var found = new HashSet<PossiblePos>();
+            var found = new Dictionary<PossiblePos, PossiblePos>();
             for (var i = 0; i < W; i++)
             {
                 for (var j = 0; j < H; j++)
@@ -45,16 +45,16 @@ namespace PUBGSensor.MapLocation
                                                 possiblePos1.IncGood(i2, j2);
                                                 if (possiblePos1.goodness > max)
                                                     max = possiblePos1.goodness;
-                                                // The HashSet compares references, so copies with
-                                                // the same values are all kept.
-                                                found.Add(new PossiblePos()
+                                                // One copy per candidate, replaced at each match,
+                                                // so it holds the candidate's final score.
+                                                found[possiblePos1] = new PossiblePos()
                                                 {
                                                     FieldX = i,
                                                     FieldY = j,
                                                     goodness = possiblePos1.goodness,
                                                     X = possiblePos1.X,
                                                     Y = possiblePos1.Y
-                                                });
+                                                };
                                             }
                                         }
                                     }
@@ -66,7 +66,7 @@ namespace PUBGSensor.MapLocation
             }
 
             var list = new List<PossiblePos>();
-            foreach (PossiblePos possiblePos in found)
+            foreach (PossiblePos possiblePos in found.Values)
             {
                 // Keeps candidates within one point of the best score, with the best ones first.
                 if (possiblePos.goodness >= max - 1)
