@@ -374,7 +374,7 @@ namespace PUBGSensor.PUBG.Ingame
             bool isBadChange = timediff <= 0 || !(dist / (timediff * 0.001f) < 50.0f);
             if (ReleaseSettings.FullDebugMode && DebugSettings.FakeMode && !DebugSettings.IsFakeGame)
             {
-                if (!DebugSettings.DisableBadCheck)
+                if (DebugSettings.DisableBadCheck)
                 {
                     isBadChange = false;
                 }
